@@ -1,0 +1,19 @@
+using System.Web;
+using System.Web.Http;
+namespace MiveLor
+{
+    public static class WebApiConfig
+    {
+        public static void Register (HttpConfiguration config)
+        {
+            // Web API configuration and services
+            config.MapHttpAttributeRoutes ();
+            // Web API routes
+            config.Routes.MapHttpRoute (
+                name: "DefaultApi",
+                routeTemplate: "api/{controller}/{id}",
+                defaults: new { id = RouteParameter.Optional }
+            );
+        }
+    }
+}
