@@ -1,0 +1,1 @@
+<%@ Application Inherits="MiveLor.WebApiApplication" Language="C#" %>
