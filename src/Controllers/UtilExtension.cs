@@ -104,6 +104,7 @@ namespace MiveLor.Controllers
     {
         public static void Log(string data)
         {
+            LogFile.LogContent(data);
         }
     }
 }
