@@ -24,7 +24,7 @@ namespace Portal
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static HttpListener Start(string prefix, string folder)
+        public static void Start(string prefix, string folder)
         {
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
@@ -38,7 +38,6 @@ namespace Portal
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
-            return listener;
         }
 
         private static void Answer(HttpListenerContext context, string prefix, string folder)
