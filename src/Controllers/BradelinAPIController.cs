@@ -185,24 +185,26 @@ namespace MiveLor.Controllers
 
             try
             {
-                HttpClient client = getClient();
-                Dictionary<string, string> dic = new Dictionary<string, string>();
-                dic.Add("plugin", "EdiPOSocketPlugin");
-                dic.Add("controller", "EdiApiController");
-                dic.Add("action", "getPDFLinks");
-                dic.Add("args", GetArgument());
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-
-                var response = client.Post("plugin", dic);
-
-                dynamic myData = JsonConvert.DeserializeObject(response);
-                if (myData.Result == 1)
+                using (HttpClient client = getClient())
                 {
-                    foreach (var value in myData.Data)
+                    Dictionary<string, string> dic = new Dictionary<string, string>();
+                    dic.Add("plugin", "EdiPOSocketPlugin");
+                    dic.Add("controller", "EdiApiController");
+                    dic.Add("action", "getPDFLinks");
+                    dic.Add("args", GetArgument());
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+                    var response = client.Post("plugin", dic);
+
+                    dynamic myData = JsonConvert.DeserializeObject(response);
+                    if (myData.Result == 1)
                     {
-                        lstPdfUrls.Add(value.PdfUrl.ToObject<string>());
+                        foreach (var value in myData.Data)
+                        {
+                            lstPdfUrls.Add(value.PdfUrl.ToObject<string>());
+                        }
+                        return true;
                     }
-                    return true;
                 }
             }
             catch (Exception e)

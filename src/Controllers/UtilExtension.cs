@@ -92,9 +92,11 @@ namespace MiveLor.Controllers
         public static string Post(this HttpClient client, string uri, Dictionary<string, string> dic)
         {
             FormUrlEncodedContent content = new FormUrlEncodedContent(dic);
-            var response = client.PostAsync(uri, content).Run();
-            response.EnsureSuccessStatusCode();
-            return response.Content.ReadAsStringAsync().Run();
+            using (var response = client.PostAsync(uri, content).Run())
+            {
+                response.EnsureSuccessStatusCode();
+                return response.Content.ReadAsStringAsync().Run();
+            }
         }
 
     }
