@@ -61,8 +61,7 @@ namespace MiveLor.Controllers
         {
             try
             {
-                var params1 = new Tuple<string, string>(data.compId, data.PoNumbers);
-                LogFile.LogContent(JsonConvert.SerializeObject(params1));
+                LogFile.LogContent(JsonConvert.SerializeObject(new Tuple<string, string>(data.compId, data.PoNumbers)));
                 var printer = new PoNumberPDFMerger(data.compId, data.PoNumbers);
                 if (printer.Print())
                 {
@@ -80,7 +79,7 @@ namespace MiveLor.Controllers
                 LogFile.LogContent(e.ToString());
             }
 
-            LogFile.LogContent(string.Format("Failed"));
+            LogFile.LogContent("Failed");
             return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
     }
