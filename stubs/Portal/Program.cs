@@ -19,8 +19,9 @@ namespace Portal
         public static void Main(string[] args)
         {
             var folder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "po");
-            Start("http://127.0.0.1:5081/", folder);
-            Console.WriteLine("Portal stand-in on http://127.0.0.1:5081/api/, PDFs from " + folder);
+            var prefix = "http://127.0.0.1:5081/";
+            Start(prefix, folder);
+            Console.WriteLine("Portal stand-in on " + prefix + "api/, PDFs from " + folder);
             Thread.Sleep(Timeout.Infinite);
         }
 
